@@ -22,6 +22,15 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
     ChartClass ObjChartCls = new ChartClass();
     public static string sConnection = null;
 
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        sConnection = System.Configuration.ConfigurationManager.ConnectionStrings["EMR"].ConnectionString;
+        arrParam = Request.Params["arrParam"];
+        Property_Arguments = RaiseCallEvent();
+        string[] sArg = (Property_Arguments + "~~~~").Split('~');
+        Response.Write(Function_Callignor(sArg[0], new object[] { sArg[1] }, new object[] { sArg[2] }, new object[] { sArg[3] }, new object[] { sArg[4] }));
+    }
+
     public static DataSet GetDataset(string SPName, string[] paramName, string[] paramValue)
     {
         SqlConnection con = default(SqlConnection);

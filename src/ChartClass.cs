@@ -1,0 +1,8 @@
+public class DAL { }
+
+public interface ChartInterface { }
+
+public class ChartClass
+{
+    public class ChartInfo { }
+}

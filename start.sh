@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Starts the page on this machine: installs what it needs, builds, starts
+# mono-fastcgi-server4 and nginx. The ids of what it started go to run/pids.
+set -e
+cd "$(dirname "$0")"
+packages="mono-fastcgi-server4 mono-devel nginx-light"
+dpkg -s $packages >/dev/null 2>&1 || { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $packages; }
+dotnet build src
+mkdir -p run
+: > run/pids
+fastcgi-mono-server4 /applications=/:"$PWD",/AntenatalPrintView:"$PWD" /socket=tcp:127.0.0.1:9000 > run/fastcgi.log 2>&1 &
+echo $! >> run/pids
+nginx -p "$PWD/run" -c "$PWD/nginx.conf" -g 'daemon off;' &
+echo $! >> run/pids
+for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8080/stubs/Login.aspx && break; sleep 1; done
+echo "The page answers at http://127.0.0.1:8080/src/Antenatalcourse.aspx (sign in first at /stubs/Login.aspx?USER_CD=...)"
