@@ -1,13 +1,17 @@
 #!/usr/bin/env bash
 # Starts the page on this machine: installs what it needs, builds, starts
-# mono-fastcgi-server4 and nginx. The ids of what it started go to run/pids.
+# the SQL Server stand-in, mono-fastcgi-server4 and nginx. The ids of what it started go to run/pids.
 set -e
 cd "$(dirname "$0")"
 packages="mono-fastcgi-server4 mono-devel nginx-light"
 dpkg -s $packages >/dev/null 2>&1 || { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $packages; }
 dotnet build src
+dotnet build stubs/SqlServer
 mkdir -p run
 : > run/pids
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll 1433 \
+    "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User ID=root;Database=EMR" > run/sqlserver.log 2>&1 &
+echo $! >> run/pids
 fastcgi-mono-server4 /applications=/:"$PWD",/AntenatalPrintView:"$PWD" /socket=tcp:127.0.0.1:9000 > run/fastcgi.log 2>&1 &
 echo $! >> run/pids
 nginx -p "$PWD/run" -c "$PWD/nginx.conf" -g 'daemon off;' &
