@@ -261,7 +261,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
 
         ds = GetDataset(spName, paramName, paramValue);
 
-        Script = "<script>" + "var vs = " + ds.GetXml() + ";\r\n";
+        Script = "<script>" + "var vs = " + JsonForScript(new JavaScriptSerializer().Serialize(ds.GetXml())) + ";\r\n";
         Script += "window.frameElement.createViewObj(vs);\r\n";
 
         return Script + "</script>";
@@ -312,7 +312,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.setData(vs);";
 
         Script = Script + "</script>";
@@ -342,7 +342,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.setData(vs);";
 
         Script = Script + "</script>";
@@ -362,7 +362,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.ClearValue(vs);";
 
         Script = Script + "</script>";
@@ -417,7 +417,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         {
             string Script = "";
             Script = "<script>";
-            Script += "var vs =" + vJson + "";
+            Script += "var vs =" + vJson + ";";
             Script += "window.frameElement.ShowMsgSave(vs);";
 
             Script = Script + "</script>";
@@ -479,7 +479,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.editrow(vs);";
 
         Script = Script + "</script>";
@@ -492,7 +492,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
 
 
         string[] paramName = { "Pt_No", "USER_CD", "NSPARSEURL", "@ENTRYAR1", "@ENTRYAR2", "@ENTRYAR3", "@ENTRYAR4", "@ENTRYAR5", "@ENTRYAR6", "@ENTRYAR7", "@ENTRYAR8", "@ENTRYAR9"
-        , "@ENTRYAR10", "@ENTRYAR11", "@ENTRYAR12", "@ENTRYAR13", "@ENTRYAR14", "@ENTRYAR15", "@ENTRYAR16"};
+        , "@ENTRYAR10", "@ENTRYAR11", "@ENTRYAR12", "@ENTRYAR13", "@ENTRYAR14", "@ENTRYAR15", "@ENTRYAR16", "@ENTRYAR17", "@ENTRYAR18"};
 
         string[] paramValue = { Ptno, Session["USER_CD"].ToString(), Request.Url.ToString(), Request.Params["txtfooterdate"] == null ? "" : Request.Params["txtfooterdate"],
                               Request.Params["txtfooterWeight"] == null ? "" : Request.Params["txtfooterWeight"], Request.Params["txtfooterBP"] == null ? "" : Request.Params["txtfooterBP"]
@@ -511,7 +511,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.addrow(vs);";
 
         Script = Script + "</script>";
@@ -534,7 +534,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         string Script = "";
 
         Script = "<script>";
-        Script += "var vs =" + vJson + "";
+        Script += "var vs =" + vJson + ";";
         Script += "window.frameElement.deleterow(vs);";
 
         Script = Script + "</script>";
