@@ -2,9 +2,9 @@
 # The page's calls through HTTP, as start.sh serves it; ends what start.sh started.
 cd "$(dirname "$0")/.."
 bash start.sh || exit 1
-trap 'kill $(cat run/pids)' EXIT
-base=http://127.0.0.1:8080
 jar=$(mktemp)
+trap 'kill $(cat run/pids); rm -f "$jar"' EXIT
+base=http://127.0.0.1:8080
 pt=P$$$(date +%s)
 pass=0 fail=0
 
