@@ -308,7 +308,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         }
         resturn = serializer.Serialize(result);
 
-        string vJson = resturn;
+        string vJson = JsonForScript(resturn);
         string Script = "";
 
         Script = "<script>";
@@ -338,7 +338,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         }
         resturn = serializer.Serialize(result);
 
-        string vJson = resturn;
+        string vJson = JsonForScript(resturn);
         string Script = "";
 
         Script = "<script>";
@@ -406,7 +406,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
 
         ds = GetDataset(spName, paramName, paramValue);
 
-        string vJson = BaseC.Parser.Datatable2Json(null);
+        string vJson = JsonForScript(BaseC.Parser.Datatable2Json(ds.Tables[0]));
 
         var Mode1 = HttpContext.Current.Request.Params["Mode"];
         if (Mode1 == "Referral")

@@ -32,7 +32,8 @@ slno=$(grep -o '"SLNO":"[0-9]*"' <<< "$out" | grep -o '[0-9]*')
 call "addRow^$pt^DR1" -d txtfooterdate=2026-01-20 -d OpenKey=V1 -d txtFooterComments=second > /dev/null
 call "addRow^$pt^DR1" -d txtfooterdate=2025-06-01 -d OpenKey=V2 -d txtFooterComments=older > /dev/null
 
-check "SaveCourseDetails answers ShowMsgSave" has "$(call "SaveCourseDetails^$pt^DR1^INSERT" -d PrevOpnkey=V1 -d txtGravida=2 -d txtPara=1)" 'ShowMsgSave []'
+check "SaveCourseDetails answers ShowMsgSave with the saved history" has "$(call "SaveCourseDetails^$pt^DR1^INSERT" -d PrevOpnkey=V1 -d txtGravida=2 -d txtPara=1)" \
+    "ShowMsgSave [{\"PT_NO\":\"$pt\",\"STARTOPNKEY\":\"V1\",\"GRAVIDA\":\"2\""
 check "ClearValue returns the saved history" has "$(call "ClearValue^$pt^DR1")" "ClearValue [{\"PT_NO\":\"$pt\",\"STARTOPNKEY\":\"V1\",\"GRAVIDA\":\"2\",\"PARA\":\"1\""
 
 out=$(call "FillCourseDetails^$pt^DR1^^V1")
@@ -57,7 +58,7 @@ call "SaveCourseDetails^$pt^DR1^INSERT" -d PrevOpnkey=V1 -d txtGravida=4 -d Coll
 check "SaveCourseDetails INSERT replaces the history and adds a row" has "$(call "FillCourseDetails^$pt^DR1^^V1")" \
     '"GRAVIDA":"4"' '"AC_COLLDATE":"2026-02-02"' '"AC_COMMENTS":"edited"'
 out=$(curl -s -b "$jar" "$base/src/Antenatalcourse.aspx?arrParam=SaveCourseDetails^$pt^DR1^EDIT" -d Mode=Referral)
-check "SaveCourseDetails Mode=Referral answers bare JSON" test "$out" = '[]'
+check "SaveCourseDetails Mode=Referral answers bare JSON" test "${out%%,*}" = "[{\"PT_NO\":\"$pt\""
 
 check "deleteRow returns the visit's other live rows" has "$(call "deleteRow^$pt^DR1" -d deletedslno="$slno" -d opnkey=V1)" \
     'deleterow [{' '"AC_COMMENTS":"second"'
