@@ -37,10 +37,6 @@ namespace BaseC
         private static List<Dictionary<string, string>> Rows(DataTable dt)
         {
             List<Dictionary<string, string>> rows = new List<Dictionary<string, string>>();
-            if (dt == null)
-            {
-                return rows;
-            }
             foreach (DataRow dr in dt.Rows)
             {
                 Dictionary<string, string> row = new Dictionary<string, string>();
