@@ -6,8 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web.Script.Serialization;
 using System.Linq.Expressions;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Collections;
 public partial class EMR_AntenatalCourse : System.Web.UI.Page
