@@ -16,7 +16,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
     BaseC.ParseData bsObj;
     BaseC.User bsUser = new BaseC.User();
     ChartClass.ChartInfo objChartInfo = new ChartClass.ChartInfo();
-    ChartInterface ObjINtf;
+    ChartInterface ObjIntf;
     ChartClass ObjChartCls = new ChartClass();
     public static string sConnection = null;
 
@@ -406,8 +406,8 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
 
         string vJson = JsonForScript(BaseC.Parser.Datatable2Json(ds.Tables[0]));
 
-        var Mode1 = HttpContext.Current.Request.Params["Mode"];
-        if (Mode1 == "Referral")
+        var RequestMode = HttpContext.Current.Request.Params["Mode"];
+        if (RequestMode == "Referral")
         {
             return vJson;
         }
@@ -520,11 +520,11 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
     {
         string spName = "DELETEROW";
         var deletedslno = HttpContext.Current.Request.Params["deletedslno"];
-        var oPNKEY = HttpContext.Current.Request.Params["opnkey"];
+        var opnKey = HttpContext.Current.Request.Params["opnkey"];
 
         string[] paramName = { "Pt_No", "USER_CD", "NSPARSEURL", "Slno", "@OPNKEY" };
 
-        string[] paramValue = { Ptno, Session["USER_CD"].ToString(), Request.Url.ToString(), deletedslno,oPNKEY };
+        string[] paramValue = { Ptno, Session["USER_CD"].ToString(), Request.Url.ToString(), deletedslno,opnKey };
 
         ds = GetDataset(spName, paramName, paramValue);
         string vJson = JsonForScript(BaseC.Parser.Datatable2Json(ds.Tables[0]));
