@@ -279,7 +279,7 @@ public partial class EMR_AntenatalCourse : System.Web.UI.Page
         var url = Request.Url.ToString();
         string[] temp;
         temp = url.Split('/');
-        if (temp[3].ToString().ToUpper() == "ANTENATALPRINTVIEW")
+        if (temp[3].ToUpper() == "ANTENATALPRINTVIEW")
         {
             spName = "FILLCOURSEALL";
             if (Mode == "PREVIOUS")
